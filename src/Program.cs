@@ -24,6 +24,7 @@ namespace ELLANO.JST.Client
                 Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
               
                 Application.ThreadException+=Application_ThreadException;
+                AppDomain.CurrentDomain.UnhandledException+=CurrentDomain_UnhandledException;
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 bool newInstance;

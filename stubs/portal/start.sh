@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 hosts="www.portal-one.example update.portal-one.example update.portal-two.example update.portal-three.example"
 if [ ! -f portal.crt ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=portal-one.example -keyout portal.key -out portal.crt \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=portal-one.example/O=stubs-portal-$(date +%s%N)" -keyout portal.key -out portal.crt \
     -addext "subjectAltName=$(printf 'DNS:%s,' $hosts | sed 's/,$//')" 2>/dev/null
 fi
 cert-sync --quiet --user portal.crt

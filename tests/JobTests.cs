@@ -232,6 +232,7 @@ namespace ELLANO.JST.Client.Tests
         public void UnhandledExceptions_AreWrittenToTheErrorLog()
         {
             StartProgram();
+            if (Directory.Exists("ErrLog")) Directory.Delete("ErrLog", true);
             var program = typeof(JstForm).Assembly.GetType("ELLANO.JST.Client.Program");
             Call(null, program, "Application_ThreadException", null, new ThreadExceptionEventArgs(new Exception("on the UI thread")));
             Call(null, program, "CurrentDomain_UnhandledException", null, new UnhandledExceptionEventArgs(new Exception("elsewhere"), false));

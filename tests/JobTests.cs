@@ -17,7 +17,7 @@ using Xunit;
 
 namespace ELLANO.JST.Client.Tests
 {
-    /// <summary>Each test drives the main window as Program starts it, on a UI thread of its own, against stubs/portal.</summary>
+    /// <summary>Each test drives the main window as Program starts it, on the shared UI thread, against stubs/portal.</summary>
     public class JobTests : IDisposable
     {
         private const string Portal = "https://www.portal-one.example/hhb/?referer=client";

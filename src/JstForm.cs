@@ -72,7 +72,7 @@ namespace ELLANO.JST.Client
             lHandler = new LifeSpanHandler(this);
             dHandler = new DownloadHandler();
             disHandler = new DisplayHandler(this);
-            AddNewBrowserTab("https://" + CefConfigSettings.HOST_MAME + "/hhb/?referer=client");
+            AddNewBrowserTab("https://" + CefConfigSettings.HOST_NAME + "/hhb/?referer=client");
             Icon = Resources.JST;
             InitHotkeys();
             NotifyIconJST.Icon = Resources.JST;

@@ -12,7 +12,7 @@ namespace ELLANO.JST.Client.CefConfig
         /// <summary>
         /// 门户网站的主机名
         /// </summary>
-        public const string HOST_MAME = "www.portal-one.example";
+        public const string HOST_NAME = "www.portal-one.example";
 
         public static CefSettings GetCefSettings()
         {

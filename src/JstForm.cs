@@ -235,7 +235,7 @@ namespace ELLANO.JST.Client
         /// <summary>
         /// Renames whichever tab is selected; webBrowser does not choose the tab.
         /// </summary>
-        public void TitleChenge(string title, IWebBrowser webBrowser)
+        public void TitleChange(string title, IWebBrowser webBrowser)
         {
             this.Invoke(
                 new Func<ChromiumWebBrowser>

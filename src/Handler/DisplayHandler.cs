@@ -13,7 +13,7 @@ namespace ELLANO.JST.Client.Handler
 
         public void OnTitleChanged(IWebBrowser browser, string title)
         {
-            form.TitleChenge(title, browser);
+            form.TitleChange(title, browser);
         }
     }
 }

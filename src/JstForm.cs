@@ -22,7 +22,7 @@ namespace ELLANO.JST.Client
     public class JstForm : Form
     {
         [DllImport("user32.dll")]
-        public static extern bool ShowScrollBar(IntPtr controlHand, int scroollBar, bool show);
+        public static extern bool ShowScrollBar(IntPtr controlHand, int scrollBar, bool show);
         private static LifeSpanHandler lHandler;
         private static RequestHandler rHandler;
         private static KeyboardHandler kHandler;

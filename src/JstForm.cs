@@ -39,7 +39,7 @@ namespace ELLANO.JST.Client
         private System.ComponentModel.IContainer components = null;
         public JstForm()
         {
-            var b = new Browser(this);
+            new Browser(this);
             // CEF must be initialized once per process before any ChromiumWebBrowser exists, and
             // the first browser is created in JstForm_Load, so this has to come before the form
             // loads.
@@ -152,9 +152,7 @@ namespace ELLANO.JST.Client
         }
         public void AddTabPageByUrl(string url)//创建新的chrome选项卡
         {
-            var chromiumBrowser = new Browser();
-            var chrom=chromiumBrowser.GetJstForm;
-            chrom.AddNewBrowserTab(url);
+            new Browser().GetJstForm.AddNewBrowserTab(url);
         }
         public void DeleteSelectedTab()//关闭chrome选项卡
         {

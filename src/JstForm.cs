@@ -271,9 +271,9 @@ namespace ELLANO.JST.Client
             if (string.IsNullOrWhiteSpace(url)) return;
             if (string.IsNullOrWhiteSpace(title)) return;
 
-            var arry = TabMapping.Where(o => o.URL == url).ToList();
-            if (arry == null || !arry.Any()) return;
-            foreach (var item in arry)
+            var matches = TabMapping.Where(o => o.URL == url).ToList();
+            if (matches == null || !matches.Any()) return;
+            foreach (var item in matches)
             {
                 for (var i = 0; i < this.chromeTabControl.TabPages.Count; i++)
                 {
@@ -283,7 +283,7 @@ namespace ELLANO.JST.Client
                             this.chromeTabControl.TabPages[i].Text = title;
                     }
                 }
-                // Rebuilds the list instead of removing in place; arry is a separate copy, so the
+                // Rebuilds the list instead of removing in place; matches is a separate copy, so the
                 // loop is unaffected.
                 TabMapping = TabMapping.Where(o => o.Name != item.Name).ToList();
             }

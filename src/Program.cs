@@ -119,7 +119,7 @@ namespace ELLANO.JST.Client
             if (args == null || args.Length < 1)
                 return false;
             else
-                return args[0].ToString() == "debug" ? true : false;
+                return args[0] == "debug";
         }
     }
 }

@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 need=""
-for tool in mono:mono-complete xvfb-run:xvfb xauth:xauth xdg-open:xdg-utils openssl:openssl curl:curl; do
+for tool in mono:mono-complete xvfb-run:xvfb xauth:xauth openssl:openssl curl:curl; do
   command -v "${tool%%:*}" >/dev/null || need="$need ${tool#*:}"
 done
 if [ -n "$need" ]; then
